@@ -356,7 +356,7 @@ namespace AutoVille.Controllers
 
                 var smtp = new System.Net.Mail.SmtpClient
                 {
-                    Host = "smtp.gmail.com",
+                    Host = System.Configuration.ConfigurationManager.AppSettings["SmtpHost"],
                     Port = 587,
                     EnableSsl = true,
                     DeliveryMethod = SmtpDeliveryMethod.Network,
