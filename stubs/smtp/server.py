@@ -10,7 +10,7 @@ data = os.path.join(os.path.dirname(os.path.abspath(__file__)), "data")
 cert, key = data + "/cert.pem", data + "/key.pem"
 if not os.path.exists(cert):
     os.makedirs(data, exist_ok=True)
-    subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "3650", "-subj", "/CN=localhost",
+    subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-days", "3650", "-subj", "/CN=localhost/OU=" + os.urandom(4).hex(),
                     "-addext", "subjectAltName=DNS:localhost", "-keyout", key, "-out", cert], check=True)
     subprocess.run(["cert-sync", "--user", cert], check=True)
 tls = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
