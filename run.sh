@@ -1,5 +1,4 @@
 #!/bin/bash
-# Builds AutoVille and serves it at http://127.0.0.1:8080/ until Ctrl-C; "./run.sh test" runs the tests, then stops.
 set -e
 cd "$(dirname "$0")"
 dotnet build src -nologo -v q

@@ -18,8 +18,7 @@ class SQLiteFix
             var il = m.Body.GetILProcessor();
             foreach (var i in m.Body.Instructions.ToList())
             {
-                var r = i.Operand as MethodReference;
-                if (r != null && r.Name == parse.Name && r.Parameters.Count == 3)
+                if (i.Operand is MethodReference r && r.Name == parse.Name && r.Parameters.Count == 3)
                 {
                     il.InsertBefore(i, il.Create(OpCodes.Ldc_I4_0));
                     i.Operand = mod.ImportReference(parse);

@@ -1,6 +1,4 @@
-# Stand-in for the feedback mail server: SMTP on localhost:587 with STARTTLS (a self-signed
-# certificate made on first start and trusted by Mono), any login accepted, each message kept
-# in the maildir stubs/smtp/data/mail.
+# Stand-in for the feedback mail server: SMTP with STARTTLS on localhost:587, any login, maildir data/mail.
 import os, ssl, subprocess, time
 from aiosmtpd.controller import Controller
 from aiosmtpd.handlers import Mailbox
