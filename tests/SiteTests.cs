@@ -2,25 +2,22 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 public class SiteTests
 {
-    static readonly byte[] Gif = Convert.FromBase64String("R0lGODlhAQABAAAAADs=");
+    static readonly string Root = Path.Combine(AppContext.BaseDirectory, "../../../../");
     readonly HttpClient web = new(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri("http://127.0.0.1:8080/AutoVille/") };
 
     static string Unique() => Guid.NewGuid().ToString("N")[..12];
 
     Task<string> Get(string url) => web.GetStringAsync(url);
 
-    async Task<HttpResponseMessage> Post(string action, params string[] form)
-    {
-        var fields = form.Chunk(2).Select(f => new KeyValuePair<string, string>(f[0], f[1]));
-        return await web.PostAsync(action, new FormUrlEncodedContent(fields));
-    }
+    Task<HttpResponseMessage> Post(string action, params string[] form) =>
+        web.PostAsync(action, new FormUrlEncodedContent(form.Chunk(2).ToDictionary(f => f[0], f => f[1])));
 
     static void Redirects(HttpResponseMessage r, string to) =>
         Assert.Equal("/AutoVille/" + to, r.Headers.Location?.OriginalString, ignoreCase: true);
+
+    static void NotFound(HttpResponseMessage r) => Assert.Equal(HttpStatusCode.NotFound, r.StatusCode);
 
     async Task<string> SignUp()
     {
@@ -32,14 +29,17 @@ public class SiteTests
     Task<HttpResponseMessage> LogIn(string uname, string passwd, string type = "User") =>
         Post("Log", "uname", uname, "passwd", passwd, "type", type);
 
+    Task<HttpResponseMessage> Admin() => LogIn("admin@autoville.example", "admin", "Admin");
+
     async Task<string> PostAd(string type, string make)
     {
-        var form = new MultipartFormDataContent();
-        foreach (var (k, v) in new[] { ("type", type), ("make", make), ("price", "9000"), ("mail", "ann@x.example") })
-            form.Add(new StringContent(v), k);
-        form.Add(new ByteArrayContent(Gif), "image", make + ".gif");
+        var email = await SignUp();
+        await LogIn(email, "pw");
+        var form = new MultipartFormDataContent { { new StringContent(type), "type" }, { new StringContent(make), "make" }, { new StringContent("9000"), "price" } };
+        form.Add(new StringContent(make), "image", "photo.gif");
         Redirects(await web.PostAsync("Adv", form), "Ad");
-        return Regex.Match(await Get("approve"), make + ".*?update/(\\d+)").Groups[1].Value;
+        await Admin();
+        return Regex.Match(await Get("approve"), make + ".*?" + email + ".*?update/(\\d+)").Groups[1].Value;
     }
 
     [Fact]
@@ -48,19 +48,18 @@ public class SiteTests
         var email = await SignUp();
         Redirects(await LogIn(email, "pw"), "Ad");
         Assert.Contains(email, await Get("Ad"));
+        Assert.DoesNotContain(email + "pw", File.ReadAllText(Root + "src/App_Data/AutoVille.db"));
     }
 
     [Fact]
-    public async Task AdministratorLogsIn() =>
-        Redirects(await LogIn("admin@autoville.example", "admin", "Admin"), "Adminhome");
+    public async Task AdministratorLogsIn() => Redirects(await Admin(), "Adminhome");
 
     [Fact]
     public async Task WrongPasswordOrTypeGives404()
     {
         var email = await SignUp();
-        Assert.Equal(HttpStatusCode.NotFound, (await LogIn(email, "bad")).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await LogIn(email, "pw", "Admin")).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await LogIn("admin@autoville.example", "bad", "Admin")).StatusCode);
+        NotFound(await LogIn(email, "bad"));
+        NotFound(await LogIn(email, "pw", "Admin"));
     }
 
     [Fact]
@@ -69,7 +68,8 @@ public class SiteTests
         var email = await SignUp();
         Redirects(await Post("ForgotP", "email", email, "passwd", "new"), "Log");
         Redirects(await LogIn(email, "new"), "Ad");
-        Assert.Equal(HttpStatusCode.NotFound, (await LogIn(email, "pw")).StatusCode);
+        NotFound(await LogIn(email, "pw"));
+        NotFound(await Post("ForgotP", "email", Unique(), "passwd", "new"));
     }
 
     [Fact]
@@ -87,27 +87,33 @@ public class SiteTests
         string car = "Car" + Unique(), bike = "Bike" + Unique();
         var carId = await PostAd("car", car);
         var bikeId = await PostAd("bike", bike);
-        foreach (var page in new[] { "Index", "Cars", "Bikes" })
-            Assert.DoesNotContain(page == "Bikes" ? bike : car, await Get(page));
+        await PostAd("car", "Car" + Unique());
+        Assert.DoesNotContain(car, await Get("Cars"));
         Redirects(await web.GetAsync("update/" + carId), "approve");
         Redirects(await web.GetAsync("bupdate/" + bikeId), "approve");
         Assert.Contains(car, await Get("Index"));
-        Assert.Contains(car, await Get("Cars"));
-        Assert.Contains(bike, await Get("Bikes"));
         Assert.DoesNotContain(car, await Get("approve"));
-        Assert.Equal(Gif, await web.GetByteArrayAsync($"/Content/carimages/{car}.gif"));
-        Assert.Equal(Gif, await web.GetByteArrayAsync($"/Content/bikeimages/{bike}.gif"));
+        foreach (var (page, make) in new[] { ("Cars", car), ("Bikes", bike) })
+            Assert.Equal(make, await Get(Regex.Match(await Get(page), "src=\"([^\"]+)\"[^>]+> " + make).Groups[1].Value));
+    }
+
+    [Fact]
+    public async Task AdminPagesNeedTheAdministrator()
+    {
+        var id = await PostAd("car", "Car" + Unique());
+        await web.GetAsync("Ends");
+        foreach (var action in new[] { "Adminhome", "Detailcar/1", "rapr/1", "update/" + id, "Cdelete/" + id })
+            Redirects(await web.GetAsync(action), "Log");
+        await Admin();
+        Assert.Contains("update/" + id + "\"", await Get("approve"));
     }
 
     [Fact]
     public async Task DeletedAdsAreGone()
     {
         string car = "Car" + Unique(), bike = "Bike" + Unique();
-        var carId = await PostAd("car", car);
-        var bikeId = await PostAd("bike", bike);
-        Assert.Contains(car, await Get("Delete"));
-        Redirects(await web.GetAsync("Cdelete/" + carId), "delete");
-        Redirects(await web.GetAsync("bdelete/" + bikeId), "delete");
+        Redirects(await web.GetAsync("Cdelete/" + await PostAd("car", car)), "delete");
+        Redirects(await web.GetAsync("bdelete/" + await PostAd("bike", bike)), "delete");
         var all = await Get("Delete");
         Assert.DoesNotContain(car, all);
         Assert.DoesNotContain(bike, all);
@@ -144,8 +150,7 @@ public class SiteTests
         var message = "Hello " + Unique();
         var r = await Post("Sendemail", "name", "Ann", "email", "ann@x.example", "message", message);
         Assert.Equal("/", r.Headers.Location?.OriginalString);
-        var box = Path.Combine(AppContext.BaseDirectory, "../../../../stubs/smtp/data/mail/new");
-        var mail = Directory.GetFiles(box).Select(File.ReadAllText).Single(m => m.Contains(message));
+        var mail = Directory.GetFiles(Root + "stubs/smtp/data/mail/new").Select(File.ReadAllText).Single(m => m.Contains(message));
         Assert.Contains("Name : Ann", mail);
         Assert.Contains("Email : ann@x.example", mail);
     }

@@ -15,6 +15,18 @@ namespace AutoVille.Controllers
     {
         DBEntities db = new DBEntities();
 
+        protected override void OnActionExecuting(ActionExecutingContext filterContext)
+        {
+            if (Session["Admin"] == null && "adminhome approve update bupdate cdelete bdelete delete detailcar viewreq rapr".Split().Contains(filterContext.ActionDescriptor.ActionName.ToLower()))
+                filterContext.Result = RedirectToAction("Log");
+        }
+
+        static string Hash(string passwd, string stored)
+        {
+            string salt = stored == null ? Guid.NewGuid().ToString("N") : stored.Substring(0, 32);
+            return salt + Convert.ToBase64String(new System.Security.Cryptography.Rfc2898DeriveBytes(passwd, System.Text.Encoding.UTF8.GetBytes(salt), 10000).GetBytes(32));
+        }
+
         public ActionResult Index()
         {
             ViewBag.Title = "Index";
@@ -28,6 +40,7 @@ namespace AutoVille.Controllers
         [HttpPost]
         public ActionResult Log(Models.Login l)
         {
+            l.passwd = Hash(l.passwd, db.Logins.Find(l.uname)?.passwd);
             if(l.type.Equals("User")){
                 var log=db.Logins.SingleOrDefault(login=>login.uname.Equals(l.uname) && login.passwd.Equals(l.passwd) && login.type.Equals(l.type));
                 if (log == null)
@@ -84,7 +97,7 @@ namespace AutoVille.Controllers
             u.email = Request["email"];
             Models.Login l = new Models.Login();
             l.uname = Request["email"];
-            l.passwd = Request["passwd"];
+            l.passwd = Hash(Request["passwd"], null);
             l.type = "User";
             db.Users.Add(u);
             db.SaveChanges();
@@ -129,7 +142,9 @@ namespace AutoVille.Controllers
         public ActionResult ForgotP()
         {
             Login l = db.Logins.Find(Request["email"]);
-            l.passwd = Request["passwd"];
+            if (l == null)
+                return HttpNotFound();
+            l.passwd = Hash(Request["passwd"], null);
             db.SaveChanges();
             return RedirectToAction("Log");
         }
@@ -163,7 +178,7 @@ namespace AutoVille.Controllers
                 c.reg_city = Request["regc"];
                 c.ask_price = Int32.Parse(Request["price"]);
                 c.addl_comm = Request["comm"];
-                c.usr_id = Request["mail"];
+                c.usr_id = (string)Session["email"];
                 c.status = "Pending";
                 HttpPostedFileBase file = Request.Files[0];
                 if (file != null)
@@ -171,9 +186,10 @@ namespace AutoVille.Controllers
                     string path = System.Web.HttpContext.Current.Server.MapPath("~/Content/carimages");
                     if (!Directory.Exists(path))
                         Directory.CreateDirectory(path);
-                    string ext = Path.Combine(path, file.FileName);
+                    string name = Guid.NewGuid() + Path.GetFileName(file.FileName);
+                    string ext = Path.Combine(path, name);
                     file.SaveAs(ext);
-                    c.img_path = Request.Files[0].FileName;
+                    c.img_path = name;
                 }
                 db.Cars.Add(c);
                 db.SaveChanges();
@@ -189,7 +205,7 @@ namespace AutoVille.Controllers
                 b.milage = Request["mileage"];
                 b.ask_price = Int32.Parse(Request["price"]);
                 b.addl_comm = Request["comm"];
-                b.usr_id = Request["mail"];
+                b.usr_id = (string)Session["email"];
                 b.status = "Pending";
                 HttpPostedFileBase file = Request.Files[0];
                 if (file != null)
@@ -197,9 +213,10 @@ namespace AutoVille.Controllers
                     string path = System.Web.HttpContext.Current.Server.MapPath("~/Content/bikeimages");
                     if (!Directory.Exists(path))
                         Directory.CreateDirectory(path);
-                    string ext = Path.Combine(path, file.FileName);
+                    string name = Guid.NewGuid() + Path.GetFileName(file.FileName);
+                    string ext = Path.Combine(path, name);
                     file.SaveAs(ext);
-                    b.img_path = Request.Files[0].FileName;
+                    b.img_path = name;
                 }
                 db.Bikes.Add(b);
                 db.SaveChanges();
@@ -354,7 +371,7 @@ namespace AutoVille.Controllers
                 const string subject = "Feedback";
                 string body = "Name : "+name+"\n\nEmail : "+fromemail+"\n\nMessage :\n"+message;
 
-                var smtp = new System.Net.Mail.SmtpClient
+                using (var smtp = new System.Net.Mail.SmtpClient
                 {
                     Host = System.Configuration.ConfigurationManager.AppSettings["SmtpHost"],
                     Port = 587,
@@ -362,7 +379,7 @@ namespace AutoVille.Controllers
                     DeliveryMethod = SmtpDeliveryMethod.Network,
                     UseDefaultCredentials = false,
                     Credentials = new NetworkCredential(toAddress.Address, frompawd)
-                };
+                })
                 using (var mes = new MailMessage(toAddress, fromAddress)
                 {
                     Subject = subject,
@@ -374,6 +391,7 @@ namespace AutoVille.Controllers
             }
             catch (Exception)
             {
+                return new HttpStatusCodeResult(HttpStatusCode.ServiceUnavailable);
             }
             return RedirectToAction("Index");
         }
