@@ -187,8 +187,7 @@ namespace AutoVille.Controllers
                     if (!Directory.Exists(path))
                         Directory.CreateDirectory(path);
                     string name = Guid.NewGuid() + Path.GetFileName(file.FileName);
-                    string ext = Path.Combine(path, name);
-                    file.SaveAs(ext);
+                    file.SaveAs(Path.Combine(path, name));
                     c.img_path = name;
                 }
                 db.Cars.Add(c);
@@ -214,8 +213,7 @@ namespace AutoVille.Controllers
                     if (!Directory.Exists(path))
                         Directory.CreateDirectory(path);
                     string name = Guid.NewGuid() + Path.GetFileName(file.FileName);
-                    string ext = Path.Combine(path, name);
-                    file.SaveAs(ext);
+                    file.SaveAs(Path.Combine(path, name));
                     b.img_path = name;
                 }
                 db.Bikes.Add(b);
@@ -262,8 +260,7 @@ namespace AutoVille.Controllers
 
         public ActionResult update(int id)
         {
-            Car c = new Car();
-            c = db.Cars.Find(id);
+            Car c = db.Cars.Find(id);
 
             c.status = "Approved";
 
@@ -275,8 +272,7 @@ namespace AutoVille.Controllers
 
         public ActionResult bupdate(int id)
         {
-            Bike b = new Bike();
-            b = db.Bikes.Find(id);
+            Bike b = db.Bikes.Find(id);
 
             b.status = "Approved";
 
@@ -288,8 +284,7 @@ namespace AutoVille.Controllers
 
         public ActionResult Cdelete(int id)
         {
-            Car c = new Car();
-            c = db.Cars.Find(id);
+            Car c = db.Cars.Find(id);
             db.Cars.Remove(c);
             db.SaveChanges();
 
@@ -297,8 +292,7 @@ namespace AutoVille.Controllers
         }
         public ActionResult bdelete(int id)
         {
-            Bike b = new Bike();
-            b = db.Bikes.Find(id);
+            Bike b = db.Bikes.Find(id);
             db.Bikes.Remove(b);
             db.SaveChanges();
 
@@ -349,8 +343,7 @@ namespace AutoVille.Controllers
         }
         public ActionResult rapr(int id)
         {
-            BuyR b = new BuyR();
-            b = db.BuyRs.Find(id);
+            BuyR b = db.BuyRs.Find(id);
             b.req_status = "Approved";
             db.SaveChanges();
 
